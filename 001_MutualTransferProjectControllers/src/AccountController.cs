@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity.UI.V4.Pages.Account.Internal;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.EntityFrameworkCore;
+using Mutual_Transfer_Project.Data;
+using Mutual_Transfer_Project.Models;
+using System.Net;
+using System.Net.Mail;
+namespace Mutual_Transfer_Project.Controllers
+{
+    public class AccountController : Controller
+    {
+        private readonly ApplicationDbContext _context;
+        public AccountController(ApplicationDbContext context)
+        {
+            _context = context;
+        }
+        public ActionResult SignUp()
+        {
+            var countries = _context.Countries.ToList();
+            var country = new Country() { ID = 0, Title = "Select Country" };
+            countries.Add(country);
+            ViewBag.DepartmentId = new SelectList(_context.Departments, "ID", "Title");
+            ViewBag.DesignationId = new SelectList(_context.Designations, "ID", "Title");
+            ViewBag.CountryId = new SelectList(countries.OrderBy(x => x.ID).ToList(), "ID", "Title");
+            ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
+            return View();
+        }
+        public Boolean isEmailExists(string Email)
+        {
+            string data = _context.User.Where(x => x.Email == Email).Select(x => x.Email).FirstOrDefault();
+            if (string.IsNullOrEmpty(data))
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+
+
+        }
+        [HttpPost]
+        public async Task<IActionResult> SignUp(User vm,int CompanyId,int DesignationId,int DepartmentId,string Name)
+        {
+            if (isEmailExists(vm.Email) == false)
+            {
+                ModelState.AddModelError("", "This username already exits.");
+
+                var countries = _context.Countries.ToList();
+                var country = new Country() { ID = 0, Title = "Select Country" };
+                countries.Add(country);
+                ViewBag.DepartmentId = new SelectList(_context.Departments, "ID", "Title");
+                ViewBag.DesignationId = new SelectList(_context.Designations, "ID", "Title");
+                ViewBag.CountryId = new SelectList(countries.OrderBy(x => x.ID).ToList(), "ID", "Title");
+                return View();
+            }//End of If
+
+            try
+            {
+                _context.Add(vm);
+                await _context.SaveChangesAsync();
+                Employee employee = new Employee();
+                employee.Email = vm.Email;
+                employee.UserId = vm.ID;
+                employee.CompanyId = CompanyId;
+                employee.DesignationId = DesignationId;
+                employee.DepartmentId = DepartmentId;
+                employee.Name = Name;
+
+
+
+                _context.Add(employee);
+                await _context.SaveChangesAsync();
+                UserService service = new UserService(_context);
+
+                var CurrentUser = service.isUserExists(vm);
+
+                if (CurrentUser != null && vm.Password == CurrentUser.Password)
+                {
+                    List<Claim> claims = new List<Claim>()
+            {
+
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name",vm.Email),
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress",vm.Email),
+            new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", "User")
+            };
+                    ClaimsIdentity identity = new ClaimsIdentity(claims, "Cookies");
+                    AuthenticationProperties authProperties = new AuthenticationProperties()
+                    {
+                        ExpiresUtc = DateTimeOffset.Now.AddHours(12),
+                        AllowRefresh = false,
+                        IsPersistent = true,
+                        IssuedUtc = DateTime.Now,
+                        RedirectUri = "~/SignIn"
+                    };
+
+                    ClaimsPrincipal principal = new ClaimsPrincipal(identity);
+                    await HttpContext.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, principal, authProperties);
+                    return Redirect("/Home/Index");
+                }//End of if
+                ModelState.AddModelError("", "Invalid Username/Password.");
+                ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
+                return View();
+            }//End of try
+            catch (Exception ex)
+            {
+                ModelState.AddModelError("", ex.Message);
+                ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
+                return View();
+            }//End of catch
+        }
+
+        public ActionResult ForgotPassword()
+        {
+            return View();
+        }
+
+        [HttpPost]
+        public IActionResult ForgotPassword(User vm)
+        {
+            var Email = _context.User.Where(x => x.Email == vm.Email).FirstOrDefault();
+            if (Email != null)
+            {
+                MailAddress mailAddress = new MailAddress("recovery@mail.example", "Password Recovery");
+                 MailAddress toAddress = new MailAddress(Email.Email);
+                string body = "Your Password is :" + Email.Password;
+                SmtpClient smtp = new SmtpClient
+                {
+                    Host = "smtp.gmail.com",
+                    Port = 587,
+                    EnableSsl = true,
+                    DeliveryMethod = SmtpDeliveryMethod.Network,
+                    UseDefaultCredentials = false,
+                    Credentials = new NetworkCredential(mailAddress.Address, "SMTP_PASSWORD")
+                };
+                using (var message = new MailMessage(mailAddress, toAddress)
+                {
+                    Subject = "Forgot Password ",
+                    Body = body
+                })
+                {
+                    try
+                    {
+                        smtp.Send(message);
+                    }
+                    catch (Exception ex)
+                    {
+                        ModelState.AddModelError("Email", ex.Message);
+                        return View(vm);
+                    }
+
+
+                }
+
+                ModelState.AddModelError("", "Please check email to retrive password.");
+            }
+            else
+            {
+                ModelState.AddModelError("Email", "User not found.");
+                return View(vm);
+            }
+            return View();
+        }
+        public ActionResult ChangePassword()
+        {
+            return View();
+        }
+
+        [HttpPost]
+
+
+        public IActionResult ChangePassword(User vm,string NewPassword)
+        {
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
+            var currentUser = _context.User.Where(x => x.Password == vm.Password && x.Email == UserName).FirstOrDefault();
+            if (currentUser != null)
+            {
+                currentUser.Password = NewPassword;
+                _context.Update(currentUser);
+                _context.SaveChanges();
+                ModelState.AddModelError("", "Password has been updated sucessfully.");
+            }
+            else
+            {
+                ModelState.AddModelError("Password", "Entered password is incorrect!");
+                return View(vm);
+            }
+
+            return View();
+        }
+
+        public ActionResult SignIn(string ReturnUrl)
+        {
+            return View();
+        }
+
+        [HttpPost]
+        public async Task<IActionResult> SignIn(User vm)
+        {
+
+           UserService service = new UserService(_context);
+           
+            var CurrentUser = service.isUserExists(vm);
+
+            if (CurrentUser!=null && vm.Password == CurrentUser.Password)
+            {
+                List<Claim> claims = new List<Claim>()
+            {
+
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name",vm.Email),
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress",vm.Email),
+            new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", "User")
+            };
+                ClaimsIdentity identity = new ClaimsIdentity(claims, "Cookies");
+                AuthenticationProperties authProperties = new AuthenticationProperties()
+                {
+                    ExpiresUtc = DateTimeOffset.Now.AddHours(12),
+                    AllowRefresh = true,
+                    IsPersistent = true,
+                    IssuedUtc = DateTime.Now,
+                    RedirectUri = "~/SignIn"
+                };
+
+                ClaimsPrincipal principal = new ClaimsPrincipal(identity);
+                await HttpContext.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, principal, authProperties);
+                return RedirectToAction("Index","Home");
+            }//End of if
+            ViewBag.Error = "Invalid Username/Password.";
+            ModelState.AddModelError("", "Invalid Username/Password.");
+            return View();
+
+        }
+        public async Task<IActionResult> SignOut()
+        {
+            await HttpContext.SignOutAsync();
+            return RedirectToAction("SignIn", "Account");
+
+        }
+        public ActionResult LeftNav()
+        {
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
+
+            UserService service = new UserService(_context);
+
+            var CurrentUser = service.GetUserById(UserName);
+            return PartialView("_LeftNav", CurrentUser);
+        }
+    }
+}
