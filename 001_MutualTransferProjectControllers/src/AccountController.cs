@@ -62,6 +62,7 @@ namespace Mutual_Transfer_Project.Controllers
                 ViewBag.DepartmentId = new SelectList(_context.Departments, "ID", "Title");
                 ViewBag.DesignationId = new SelectList(_context.Designations, "ID", "Title");
                 ViewBag.CountryId = new SelectList(countries.OrderBy(x => x.ID).ToList(), "ID", "Title");
+                ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
                 return View();
             }//End of If
 
@@ -134,10 +135,11 @@ namespace Mutual_Transfer_Project.Controllers
                 MailAddress mailAddress = new MailAddress("recovery@mail.example", "Password Recovery");
                  MailAddress toAddress = new MailAddress(Email.Email);
                 string body = "Your Password is :" + Email.Password;
+                IConfiguration smtpSettings = HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetSection("Smtp");
                 SmtpClient smtp = new SmtpClient
                 {
-                    Host = "smtp.gmail.com",
-                    Port = 587,
+                    Host = smtpSettings["Host"],
+                    Port = int.Parse(smtpSettings["Port"]),
                     EnableSsl = true,
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,

@@ -1,0 +1,8 @@
+namespace Mutual_Transfer_Project.Models
+{
+    public class Designation
+    {
+        public int ID { get; set; }
+        public string Title { get; set; }
+    }
+}
