@@ -20,12 +20,14 @@ namespace Mutual_Transfer_Project.Tests
 
             Assert.Contains($"/Messages?reciverid={EmployeeId("kim")}&name=kim", await jon.GetAsync("/Messages").Body());
             Assert.Equal("\"OK\"", await jon.GetStringAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=first+note"));
-            await jon.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=second+note");
+            await kim.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("jon")}&text=second+note");
+            await jon.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=third+note");
 
             string conversation = await kim.GetAsync($"/Messages/Conversations?employeeId={EmployeeId("jon")}").Body();
             Assert.Contains("first note", conversation);
             Assert.True(conversation.IndexOf("first note") < conversation.IndexOf("second note"));
-            Assert.DoesNotContain("class=\"mine\"", conversation);
+            Assert.True(conversation.IndexOf("second note") < conversation.IndexOf("third note"));
+            Assert.Equal(1, conversation.Split("class=\"mine\"").Length - 1);
             string withLou = await jon.GetAsync($"/Messages/Conversations?employeeId={EmployeeId("lou")}").Body();
             Assert.DoesNotContain("note", withLou);
         }

@@ -38,7 +38,7 @@ namespace Mutual_Transfer_Project.Controllers
             var LogedInEmployee = user.GetEmployeeIdByUserId(data);
             ViewBag.LogedInEmployeeId = LogedInEmployee.ID;
             var events = _context.Messages.Include(x => x.Sender).Include(x => x.Reciever).Where(x => (x.SenderId == employeeId || x.SenderId == LogedInEmployee.ID)
-                                                                                                    && (x.RecieverId == employeeId || x.RecieverId == LogedInEmployee.ID)).ToList();
+                                                                                                    && (x.RecieverId == employeeId || x.RecieverId == LogedInEmployee.ID)).OrderBy(x => x.ID).ToList();
 
             return PartialView("_Conversation", events);
         }
