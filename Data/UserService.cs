@@ -14,7 +14,7 @@ namespace Mutual_Transfer_Project.Data
 
         public User isUserExists(User user)
         {
-            return _context.User.FirstOrDefault(x => x.Email == user.Email);
+            return GetUserById(user.Email);
         }
 
         // The name claim holds the user's email.
