@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Mutual_Transfer_Project.Models;
 
@@ -26,6 +27,17 @@ namespace Mutual_Transfer_Project.Data
         public Employee GetEmployeeIdByUserId(User user)
         {
             return _context.Employees.Include(x => x.Company).FirstOrDefault(x => x.UserId == user.ID);
+        }
+
+        // Passwords are stored as salted hashes, never as typed.
+        public static string HashPassword(User user, string password)
+        {
+            return new PasswordHasher<User>().HashPassword(user, password);
+        }
+
+        public static bool IsPasswordRight(User user, string password)
+        {
+            return password != null && new PasswordHasher<User>().VerifyHashedPassword(user, user.Password, password) != PasswordVerificationResult.Failed;
         }
     }
 }

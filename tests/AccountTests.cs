@@ -17,12 +17,18 @@ namespace Mutual_Transfer_Project.Tests
             var client = await _app.SignUp("ann", companyId: 2);
 
             Assert.Equal(2, _app.Query(db => db.Employees.Single(e => e.Email == "ann@mail.test").CompanyId));
+            Assert.NotEqual("secret", _app.Query(db => db.User.Single(u => u.Email == "ann@mail.test").Password));
             Assert.Contains("ann@mail.test", await client.GetAsync("/Account/LeftNav").Body());
             Assert.Equal("false", await client.GetStringAsync("/Account/isEmailExists?Email=ann@mail.test"));
             Assert.Equal("true", await client.GetStringAsync("/Account/isEmailExists?Email=nobody@mail.test"));
             string again = await _app.NewClient().Post("/Account/SignUp", ("Email", "ann@mail.test"), ("Password", "x"), ("Name", "Ann")).Body();
             Assert.Contains("This username already exits.", again);
             Assert.Contains("Sindh Bank Karachi", again);
+
+            string failed = await _app.NewClient().Post("/Account/SignUp", ("Email", "abe@mail.test"), ("Password", "x"), ("Name", "abe"),
+                ("CompanyId", "999"), ("DepartmentId", "1"), ("DesignationId", "1")).Body();
+            Assert.Contains("Accounts", failed);
+            await _app.SignUp("abe");
         }
 
         [Fact]
@@ -47,6 +53,7 @@ namespace Mutual_Transfer_Project.Tests
 
             Assert.Contains("Entered password is incorrect!", await client.Post("/Account/ChangePassword", ("Password", "wrong"), ("NewPassword", "other")).Body());
             Assert.Contains("Password has been updated sucessfully.", await client.Post("/Account/ChangePassword", ("Password", "secret"), ("NewPassword", "other")).Body());
+            Assert.NotEqual("other", _app.Query(db => db.User.Single(u => u.Email == "cat@mail.test").Password));
 
             var fresh = _app.NewClient();
             Assert.Contains("Invalid Username/Password.", await fresh.Post("/Account/SignIn", ("Email", "cat@mail.test"), ("Password", "secret")).Body());

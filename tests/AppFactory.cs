@@ -39,12 +39,15 @@ namespace Mutual_Transfer_Project.Tests
             client.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))));
 
         // Shows the form, then posts the given fields with its hidden ones (the antiforgery token among them), as a browser would.
-        public static async Task<HttpResponseMessage> PostForm(this HttpClient client, string url, params (string, string)[] fields)
+        public static Task<HttpResponseMessage> PostForm(this HttpClient client, string url, params (string, string)[] fields) =>
+            client.PostFrom(url, url, fields);
+
+        public static async Task<HttpResponseMessage> PostFrom(this HttpClient client, string pageUrl, string url, params (string, string)[] fields)
         {
-            string page = await client.GetStringAsync(url);
+            string page = await client.GetStringAsync(pageUrl);
             var hidden = Regex.Matches(page, "<input[^>]*type=\"hidden\"[^>]*>")
                 .Select(input => (Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value, WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value)))
-                .Where(input => !fields.Any(f => f.Item1 == input.Item1));
+                .Where(input => !fields.Any(f => f.Item1 == input.Item1)).DistinctBy(input => input.Item1);
             return await client.Post(url, fields.Concat(hidden).ToArray());
         }
 

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 
@@ -44,7 +45,9 @@ namespace Mutual_Transfer_Project.Tests
             string mail = File.ReadAllText(Directory.GetFiles(folder, "*.eml").Single());
             Assert.Contains("To: eve@mail.test", mail);
             Assert.Contains("Subject: Forgot Password", mail);
-            Assert.Contains("Your Password is :eve-pass", mail);
+            string mailed = Regex.Match(mail, "Your Password is :(\\S+)").Groups[1].Value;
+            Assert.NotEqual("eve-pass", mailed);
+            Assert.Equal(HttpStatusCode.Redirect, (await app.NewClient().Post("/Account/SignIn", ("Email", "eve@mail.test"), ("Password", mailed))).StatusCode);
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace Mutual_Transfer_Project.Tests
 {
     public class MessagesTests : IClassFixture<AppFactory>
@@ -11,6 +13,9 @@ namespace Mutual_Transfer_Project.Tests
 
         private int EmployeeId(string name) => _app.Query(db => db.Employees.Single(e => e.Name == name).ID);
 
+        private Task<string> Send(HttpClient client, string to, string text) =>
+            client.PostFrom($"/Messages?reciverid={EmployeeId(to)}&name={to}", $"/Messages/SendMessage?recieverId={EmployeeId(to)}&text={text}").Body();
+
         [Fact]
         public async Task Messages_reach_only_the_conversation_they_belong_to()
         {
@@ -19,9 +24,10 @@ namespace Mutual_Transfer_Project.Tests
             await _app.SignUp("lou");
 
             Assert.Contains($"/Messages?reciverid={EmployeeId("kim")}&name=kim", await jon.GetAsync("/Messages").Body());
-            Assert.Equal("\"OK\"", await jon.GetStringAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=first+note"));
-            await kim.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("jon")}&text=second+note");
-            await jon.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=third+note");
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await jon.GetAsync($"/Messages/SendMessage?recieverId={EmployeeId("kim")}&text=got")).StatusCode);
+            Assert.Equal("\"OK\"", await Send(jon, "kim", "first+note"));
+            await Send(kim, "jon", "second+note");
+            await Send(jon, "kim", "third+note");
 
             string conversation = await kim.GetAsync($"/Messages/Conversations?employeeId={EmployeeId("jon")}").Body();
             Assert.Contains("first note", conversation);

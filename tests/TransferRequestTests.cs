@@ -23,6 +23,7 @@ namespace Mutual_Transfer_Project.Tests
         {
             var owner = await _app.SignUp("gus", companyId: 1);
             var other = await _app.SignUp("hal", companyId: 3);
+            var third = await _app.SignUp("mo", companyId: 2);
             int id = await PostRequest(owner, "gus wants Karachi");
 
             Assert.Contains("gus wants Karachi", await owner.GetAsync("/MutualTransferRequests").Body());
@@ -39,7 +40,11 @@ namespace Mutual_Transfer_Project.Tests
             string answers = await owner.GetAsync($"/MutualTransferRequests/Responce/{id}").Body();
             Assert.Contains("hal", answers);
             Assert.Contains("Sindh Bank Karachi", answers);
-            var accepted = await owner.GetAsync($"/MutualTransferRequests/AcceptTransfer/{answer.ID}");
+            Assert.DoesNotContain("hal", await third.GetAsync($"/MutualTransferRequests/Responce/{id}").Body());
+            await third.PostFrom("/MutualTransferRequests/Create", $"/MutualTransferRequests/AcceptTransfer/{answer.ID}");
+            Assert.False(_app.Query(db => db.Transfers.Any()));
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await owner.GetAsync($"/MutualTransferRequests/AcceptTransfer/{answer.ID}")).StatusCode);
+            var accepted = await owner.PostFrom($"/MutualTransferRequests/Responce/{id}", $"/MutualTransferRequests/AcceptTransfer/{answer.ID}");
             Assert.Equal("/Transfers/index", accepted.Headers.Location?.OriginalString);
 
             string transfers = await owner.GetAsync("/Transfers/Index").Body();
@@ -48,18 +53,24 @@ namespace Mutual_Transfer_Project.Tests
             Assert.Contains("hal from Sindh Bank Karachi, Karachi, Sindh, Pakistan", transfers);
             Assert.Contains("gus from Punjab Bank Lahore", await other.GetAsync("/Transfers/Index").Body());
             Assert.True(_app.Query(db => db.MutualTransferRequests.Single(r => r.ID == answer.ID).IsAccepted));
+            Assert.DoesNotContain("gus wants Karachi", await third.GetAsync("/Home/Index").Body());
         }
 
         [Fact]
         public async Task A_request_is_shown_edited_and_deleted_by_its_owner()
         {
             var owner = await _app.SignUp("ivy");
+            var other = await _app.SignUp("jay");
             int id = await PostRequest(owner, "ivy wants Multan", cityId: 2);
             var posted = _app.Query(db => db.MutualTransferRequests.Single(r => r.ID == id));
 
             Assert.Contains("ivy wants Multan", await owner.GetAsync($"/MutualTransferRequests/Details/{id}").Body());
             Assert.Equal(HttpStatusCode.NotFound, (await owner.GetAsync("/MutualTransferRequests/Details/999")).StatusCode);
 
+            Assert.Contains("Officer", await owner.PostForm("/MutualTransferRequests/Create", ("CityId", ""), ("DepartmentId", "1"), ("DesignationId", "1")).Body());
+            Assert.Contains("Officer", await owner.PostForm($"/MutualTransferRequests/Edit/{id}", ("CityId", ""), ("DepartmentId", "1"), ("DesignationId", "1")).Body());
+            Assert.Equal(HttpStatusCode.NotFound, (await other.PostFrom("/MutualTransferRequests/Create", $"/MutualTransferRequests/Edit/{id}", ("ID", id.ToString()), ("CityId", "3"), ("DepartmentId", "1"), ("DesignationId", "1"))).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await other.PostFrom("/MutualTransferRequests/Create", $"/MutualTransferRequests/Delete/{id}")).StatusCode);
             await owner.PostForm($"/MutualTransferRequests/Edit/{id}", ("CityId", "1"), ("DepartmentId", "1"), ("DesignationId", "1"), ("Description", "ivy wants Lahore"));
             var edited = _app.Query(db => db.MutualTransferRequests.Single(r => r.ID == id));
             Assert.Equal(("ivy wants Lahore", 1, posted.EmployeeId, posted.Date), (edited.Description, edited.CityId, edited.EmployeeId, edited.Date));

@@ -15,6 +15,7 @@ using Mutual_Transfer_Project.Data;
 using Mutual_Transfer_Project.Models;
 using System.Net;
 using System.Net.Mail;
+using System.Security.Cryptography;
 namespace Mutual_Transfer_Project.Controllers
 {
     public class AccountController : Controller
@@ -68,6 +69,8 @@ namespace Mutual_Transfer_Project.Controllers
 
             try
             {
+                using var transaction = await _context.Database.BeginTransactionAsync();
+                vm.Password = UserService.HashPassword(vm, vm.Password);
                 _context.Add(vm);
                 await _context.SaveChangesAsync();
                 Employee employee = new Employee();
@@ -82,6 +85,7 @@ namespace Mutual_Transfer_Project.Controllers
 
                 _context.Add(employee);
                 await _context.SaveChangesAsync();
+                await transaction.CommitAsync();
                 UserService service = new UserService(_context);
 
                 var CurrentUser = service.isUserExists(vm);
@@ -116,6 +120,8 @@ namespace Mutual_Transfer_Project.Controllers
             catch (Exception ex)
             {
                 ModelState.AddModelError("", ex.Message);
+                ViewBag.DepartmentId = new SelectList(_context.Departments, "ID", "Title");
+                ViewBag.DesignationId = new SelectList(_context.Designations, "ID", "Title");
                 ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
                 return View();
             }//End of catch
@@ -134,9 +140,10 @@ namespace Mutual_Transfer_Project.Controllers
             {
                 MailAddress mailAddress = new MailAddress("recovery@mail.example", "Password Recovery");
                  MailAddress toAddress = new MailAddress(Email.Email);
-                string body = "Your Password is :" + Email.Password;
+                string password = Convert.ToBase64String(RandomNumberGenerator.GetBytes(9));
+                string body = "Your Password is :" + password;
                 IConfiguration smtpSettings = HttpContext.RequestServices.GetRequiredService<IConfiguration>().GetSection("Smtp");
-                SmtpClient smtp = new SmtpClient
+                using SmtpClient smtp = new SmtpClient
                 {
                     Host = smtpSettings["Host"],
                     Port = int.Parse(smtpSettings["Port"]),
@@ -163,6 +170,8 @@ namespace Mutual_Transfer_Project.Controllers
 
 
                 }
+                Email.Password = UserService.HashPassword(Email, password);
+                _context.SaveChanges();
 
                 ModelState.AddModelError("", "Please check email to retrive password.");
             }
@@ -183,11 +192,11 @@ namespace Mutual_Transfer_Project.Controllers
 
         public IActionResult ChangePassword(User vm,string NewPassword)
         {
-            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
-            var currentUser = _context.User.Where(x => x.Password == vm.Password && x.Email == UserName).FirstOrDefault();
-            if (currentUser != null)
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
+            var currentUser = _context.User.Where(x => x.Email == UserName).FirstOrDefault();
+            if (currentUser != null && UserService.IsPasswordRight(currentUser, vm.Password))
             {
-                currentUser.Password = NewPassword;
+                currentUser.Password = UserService.HashPassword(currentUser, NewPassword);
                 _context.Update(currentUser);
                 _context.SaveChanges();
                 ModelState.AddModelError("", "Password has been updated sucessfully.");
@@ -214,7 +223,7 @@ namespace Mutual_Transfer_Project.Controllers
            
             var CurrentUser = service.isUserExists(vm);
 
-            if (CurrentUser!=null && vm.Password == CurrentUser.Password)
+            if (CurrentUser!=null && UserService.IsPasswordRight(CurrentUser, vm.Password))
             {
                 List<Claim> claims = new List<Claim>()
             {
@@ -250,7 +259,7 @@ namespace Mutual_Transfer_Project.Controllers
         }
         public ActionResult LeftNav()
         {
-            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
 
             UserService service = new UserService(_context);
 

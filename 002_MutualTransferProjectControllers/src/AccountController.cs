@@ -63,6 +63,8 @@ namespace Mutual_Transfer_Project.Controllers
                 else{
                     try
                     {
+                        using var transaction = await _context.Database.BeginTransactionAsync();
+                        vm.Password = UserService.HashPassword(vm, vm.Password);
                         _context.Add(vm);
                         await _context.SaveChangesAsync();
 
@@ -78,6 +80,7 @@ namespace Mutual_Transfer_Project.Controllers
                 
                         _context.Add(m);
                         await _context.SaveChangesAsync();
+                        await transaction.CommitAsync();
                         UserService s = new UserService(_context);
                         var CurrentUser = s.isUserExists(vm);
                         if (CurrentUser != null)
@@ -121,6 +124,8 @@ namespace Mutual_Transfer_Project.Controllers
                     catch (System.Exception ex)
                     {
                         ModelState.AddModelError("", ex.Message);
+                        ViewBag.DepartmentId = new SelectList(_context.Departments, "ID", "Title");
+                        ViewBag.DesignationId = new SelectList(_context.Designations, "ID", "Title");
                         ViewBag.Companies = new SelectList(_context.Companies, "ID", "Title");
                         return View();
                     }
@@ -138,7 +143,7 @@ namespace Mutual_Transfer_Project.Controllers
             var CurrentUser = s.isUserExists(vm);
             if (CurrentUser!=null)
                 { 
-            if (vm.Password == CurrentUser.Password)
+            if (UserService.IsPasswordRight(CurrentUser, vm.Password))
             {
                 var claims = new List<Claim>
                 {
@@ -183,7 +188,7 @@ namespace Mutual_Transfer_Project.Controllers
 
         public ActionResult LeftNav()
         {
-            var strUserId = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
+            var strUserId = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
 
             UserService s = new UserService(_context);
             User user = s.GetUserById(strUserId);

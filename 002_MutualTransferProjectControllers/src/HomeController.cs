@@ -42,7 +42,7 @@ namespace Mutual_Transfer_Project.Controllers
                 var data = user.GetUserById(currentUser);
                 var LogedInEmployee = user.GetEmployeeIdByUserId(data);
                 var request = _context.MutualTransferRequests.Where(x => x.ID == id).FirstOrDefault();
-                var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId == request.ID).Select(x => x.ID).FirstOrDefault();
+                var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId == id).Select(x => x.ID).FirstOrDefault();
                 
                 if (request != null)
                 {
@@ -86,7 +86,7 @@ namespace Mutual_Transfer_Project.Controllers
                 var data = user.GetUserById(currentUser);
                 var LogedInEmployee = user.GetEmployeeIdByUserId(data);
                 var request = _context.MutualTransferRequests.Where(x => x.ID == id).FirstOrDefault();
-                var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId ==request.ID).Select(x => x.ID).FirstOrDefault();
+                var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId == id).Select(x => x.ID).FirstOrDefault();
                 
                 if (request != null)
                 {

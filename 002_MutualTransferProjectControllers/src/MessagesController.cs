@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Mutual_Transfer_Project.Data;
 using Mutual_Transfer_Project.Models;
@@ -8,6 +9,7 @@ using System.Security.Claims;
 
 namespace Mutual_Transfer_Project.Controllers
 {
+    [Authorize]
     public class MessagesController : Controller
     {
         private readonly ApplicationDbContext _context;
@@ -44,6 +46,8 @@ namespace Mutual_Transfer_Project.Controllers
         }
 
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult SendMessage(int recieverId, string text)
         {
             var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;

@@ -57,10 +57,12 @@ namespace Mutual_Transfer_Project.Controllers
                 .Include(m => m.Employee.Company)
                 .Include(m => m.City.Province.Country)
                 .Include(m => m.City)
-                .Where(x => x.ResponceId == id && x.ResponceId > 0 && x.IsAccepted !=true);
+                .Where(x => x.ResponceId == id && x.ResponceId > 0 && x.IsAccepted !=true && x.Responce.EmployeeId == employee.ID);
 
              return View(await responcess.ToListAsync());
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult AcceptTransfer(int id)
         {
 
@@ -74,7 +76,7 @@ namespace Mutual_Transfer_Project.Controllers
                 //Find Employee Who is Sending Transfer Request.
                 var Transfer_Request = _context.MutualTransferRequests.Include(x => x.Responce).Include(x => x.Responce.Employee.Company.City.Province.Country)
                     .Include(x => x.Employee).Include(x => x.Employee.Company.City.Province.Country)
-                    .Where(x => x.ID == id).FirstOrDefault();
+                    .Where(x => x.ID == id && x.Responce.EmployeeId == employee.ID && x.Responce.IsAccepted != true).FirstOrDefault();
 
                 //GET EMPLLOYEE WHICH CAN BE TRANSFER
                 var InitiatedBy = Transfer_Request!.Responce!.Employee!.Name + " from "
@@ -98,6 +100,7 @@ namespace Mutual_Transfer_Project.Controllers
                 _context.Add(Transfer);
                 _context.SaveChanges();
                 Transfer_Request.IsAccepted = true;
+                Transfer_Request.Responce.IsAccepted = true;
                 //UPDATE TRANSFER REQUEST TABEL
                 _context.Update(Transfer_Request);
                 _context.SaveChanges();
@@ -170,6 +173,8 @@ namespace Mutual_Transfer_Project.Controllers
                 await _context.SaveChangesAsync();
                 return RedirectToAction(nameof(Index));
             }
+            ViewData["DepartmentId"] = new SelectList(_context.Departments, "ID", "Title", mutualTransferRequest.DepartmentId);
+            ViewData["DesignationId"] = new SelectList(_context.Designations, "ID", "Title", mutualTransferRequest.DesignationId);
             ViewData["CityId"] = new SelectList(_context.Cities, "ID", "Title", mutualTransferRequest.CityId);
             ViewData["ResponceId"] = new SelectList(_context.MutualTransferRequests, "ID", "Title", mutualTransferRequest.ResponceId);
             return View(mutualTransferRequest);
@@ -237,10 +242,20 @@ namespace Mutual_Transfer_Project.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> Edit(int id, MutualTransferRequest mutualTransferRequest)
         {
-            if (id != mutualTransferRequest.ID)
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
+            UserService service = new UserService(_context);
+            User CurrentUser = service.GetUserById(UserName!);
+            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            var stored = await _context.MutualTransferRequests.AsNoTracking().FirstOrDefaultAsync(x => x.ID == id && x.EmployeeId == employee.ID);
+            if (id != mutualTransferRequest.ID || stored == null)
             {
                 return NotFound();
             }
+            // The owner, date, answer and acceptance stay as stored.
+            mutualTransferRequest.EmployeeId = stored.EmployeeId;
+            mutualTransferRequest.Date = stored.Date;
+            mutualTransferRequest.ResponceId = stored.ResponceId;
+            mutualTransferRequest.IsAccepted = stored.IsAccepted;
 
             if (ModelState.IsValid)
             {
@@ -262,7 +277,9 @@ namespace Mutual_Transfer_Project.Controllers
                 }
                 return RedirectToAction(nameof(Index));
             }
-            ViewData["CityId"] = new SelectList(_context.Cities, "ID", "ID", mutualTransferRequest.CityId);
+            ViewData["DepartmentId"] = new SelectList(_context.Departments, "ID", "Title", mutualTransferRequest.DepartmentId);
+            ViewData["DesignationId"] = new SelectList(_context.Designations, "ID", "Title", mutualTransferRequest.DesignationId);
+            ViewData["CityId"] = new SelectList(_context.Cities, "ID", "Title", mutualTransferRequest.CityId);
             ViewData["ResponceId"] = new SelectList(_context.MutualTransferRequests, "ID", "ID", mutualTransferRequest.ResponceId);
             return View(mutualTransferRequest);
         }
@@ -292,7 +309,15 @@ namespace Mutual_Transfer_Project.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> DeleteConfirmed(int id)
         {
-            var mutualTransferRequest = await _context.MutualTransferRequests.FindAsync(id);
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
+            UserService service = new UserService(_context);
+            User CurrentUser = service.GetUserById(UserName!);
+            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            var mutualTransferRequest = await _context.MutualTransferRequests.FirstOrDefaultAsync(x => x.ID == id && x.EmployeeId == employee.ID);
+            if (mutualTransferRequest == null)
+            {
+                return NotFound();
+            }
             _context.MutualTransferRequests.Remove(mutualTransferRequest);
             await _context.SaveChangesAsync();
             return RedirectToAction(nameof(Index));
