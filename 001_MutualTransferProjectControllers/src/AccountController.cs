@@ -193,7 +193,7 @@ namespace Mutual_Transfer_Project.Controllers
         public IActionResult ChangePassword(User vm,string NewPassword)
         {
             string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
-            var currentUser = _context.User.Where(x => x.Email == UserName).FirstOrDefault();
+            var currentUser = new UserService(_context).GetUserById(UserName);
             if (currentUser != null && UserService.IsPasswordRight(currentUser, vm.Password))
             {
                 currentUser.Password = UserService.HashPassword(currentUser, NewPassword);
