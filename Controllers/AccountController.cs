@@ -95,11 +95,11 @@ namespace Mutual_Transfer_Project.Controllers
                     List<Claim> claims = new List<Claim>()
             {
 
-            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name",vm.Email),
-            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress",vm.Email),
-            new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", "User")
+            new Claim(ClaimTypes.Name,vm.Email),
+            new Claim(ClaimTypes.Email,vm.Email),
+            new Claim(ClaimTypes.Role, "User")
             };
-                    ClaimsIdentity identity = new ClaimsIdentity(claims, "Cookies");
+                    ClaimsIdentity identity = new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme);
                     AuthenticationProperties authProperties = new AuthenticationProperties()
                     {
                         ExpiresUtc = DateTimeOffset.Now.AddHours(12),
@@ -192,7 +192,7 @@ namespace Mutual_Transfer_Project.Controllers
 
         public IActionResult ChangePassword(User vm,string NewPassword)
         {
-            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
             var currentUser = new UserService(_context).GetUserById(UserName);
             if (currentUser != null && UserService.IsPasswordRight(currentUser, vm.Password))
             {
@@ -228,11 +228,11 @@ namespace Mutual_Transfer_Project.Controllers
                 List<Claim> claims = new List<Claim>()
             {
 
-            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name",vm.Email),
-            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress",vm.Email),
-            new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", "User")
+            new Claim(ClaimTypes.Name,vm.Email),
+            new Claim(ClaimTypes.Email,vm.Email),
+            new Claim(ClaimTypes.Role, "User")
             };
-                ClaimsIdentity identity = new ClaimsIdentity(claims, "Cookies");
+                ClaimsIdentity identity = new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme);
                 AuthenticationProperties authProperties = new AuthenticationProperties()
                 {
                     ExpiresUtc = DateTimeOffset.Now.AddHours(12),
@@ -259,7 +259,7 @@ namespace Mutual_Transfer_Project.Controllers
         }
         public ActionResult LeftNav()
         {
-            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
+            string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
 
             UserService service = new UserService(_context);
 
