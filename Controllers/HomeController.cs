@@ -28,7 +28,6 @@ namespace Mutual_Transfer_Project.Controllers
             var data = user.GetUserById(currentUser);
             var LogedInEmployee = user.GetEmployeeIdByUserId(data);
             var TransferRequests = _context.MutualTransferRequests.Include(m => m.City).Include(m => m.City.Province).Include(m => m.Employee).Include(m => m.Employee.Company).Include(m => m.City.Province.Country).Include(m=>m.Responce).Where(x => x.ResponceId == null && x.EmployeeId != LogedInEmployee.ID && x.IsAccepted != true);
-            var TransferRequestsCount =TransferRequests.Count();
             ViewBag.TransferRequests = TransferRequests.ToList();
             return View();
         }
@@ -71,7 +70,7 @@ namespace Mutual_Transfer_Project.Controllers
             catch (Exception ex)
             {
 
-                TempData["error"] = ex.Message.ToString();
+                TempData["error"] = ex.Message;
                 return Redirect("/Home/Index");
             }
             return Redirect("/Home/Index");
@@ -115,7 +114,7 @@ namespace Mutual_Transfer_Project.Controllers
             catch (Exception ex)
             {
 
-                TempData["error"] = ex.Message.ToString();
+                TempData["error"] = ex.Message;
                 return Redirect("/Home/Index");
             }
             return Redirect("/Home/Index");

@@ -26,7 +26,6 @@ namespace Mutual_Transfer_Project.Controllers
             var LogedInEmployee = user.GetEmployeeIdByUserId(data);
             ViewBag.reciverid = reciverid;
             ViewBag.name = name;
-            var employees = _context.Messages.Include(x => x.Sender).Include(x => x.Reciever).Where(x => x.SenderId != LogedInEmployee.ID && x.RecieverId != LogedInEmployee.ID).ToList();
             ViewBag.EmployeesList = _context.Employees.Where(x => x.ID != LogedInEmployee.ID).ToList();
 
             return View();

@@ -109,7 +109,7 @@ namespace Mutual_Transfer_Project.Controllers
             }
             catch(Exception Ex)
             {
-                TempData["error"] = Ex.Message.ToString();
+                TempData["error"] = Ex.Message;
                 return Redirect("/Transfers/Index");
             }
             
