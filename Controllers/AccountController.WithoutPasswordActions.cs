@@ -82,7 +82,7 @@ namespace Mutual_Transfer_Project.Controllers
                         await _context.SaveChangesAsync();
                         await transaction.CommitAsync();
                         UserService s = new UserService(_context);
-                        var CurrentUser = s.isUserExists(vm);
+                        var CurrentUser = s.FindUser(vm);
                         if (CurrentUser != null)
                         {
                             if (vm.Password == CurrentUser.Password)
@@ -140,7 +140,7 @@ namespace Mutual_Transfer_Project.Controllers
         public async Task<IActionResult> SignIn(User vm)
         {
             UserService s = new UserService(_context);
-            var CurrentUser = s.isUserExists(vm);
+            var CurrentUser = s.FindUser(vm);
             if (CurrentUser!=null)
                 { 
             if (UserService.IsPasswordRight(CurrentUser, vm.Password))
@@ -191,7 +191,7 @@ namespace Mutual_Transfer_Project.Controllers
             var strUserId = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
 
             UserService s = new UserService(_context);
-            User user = s.GetUserById(strUserId);
+            User user = s.GetUserByEmail(strUserId);
 
             return  PartialView("_LeftNav",user);
         }

@@ -87,7 +87,7 @@ namespace Mutual_Transfer_Project.Controllers
                 await transaction.CommitAsync();
                 UserService service = new UserService(_context);
 
-                var CurrentUser = service.isUserExists(vm);
+                var CurrentUser = service.FindUser(vm);
 
                 if (CurrentUser != null && vm.Password == CurrentUser.Password)
                 {
@@ -192,7 +192,7 @@ namespace Mutual_Transfer_Project.Controllers
         public IActionResult ChangePassword(User vm,string NewPassword)
         {
             string UserName = this.HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)?.Value;
-            var currentUser = new UserService(_context).GetUserById(UserName);
+            var currentUser = new UserService(_context).GetUserByEmail(UserName);
             if (currentUser != null && UserService.IsPasswordRight(currentUser, vm.Password))
             {
                 currentUser.Password = UserService.HashPassword(currentUser, NewPassword);
@@ -220,7 +220,7 @@ namespace Mutual_Transfer_Project.Controllers
 
            UserService service = new UserService(_context);
            
-            var CurrentUser = service.isUserExists(vm);
+            var CurrentUser = service.FindUser(vm);
 
             if (CurrentUser!=null && UserService.IsPasswordRight(CurrentUser, vm.Password))
             {
@@ -262,7 +262,7 @@ namespace Mutual_Transfer_Project.Controllers
 
             UserService service = new UserService(_context);
 
-            var CurrentUser = service.GetUserById(UserName);
+            var CurrentUser = service.GetUserByEmail(UserName);
             return PartialView("_LeftNav", CurrentUser);
         }
     }

@@ -23,10 +23,10 @@ namespace Mutual_Transfer_Project.Controllers
 
         public IActionResult Index()
         {
-            var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
-            UserService user = new UserService(_context);
-            var data = user.GetUserById(currentUser);
-            var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
+            UserService service = new UserService(_context);
+            var CurrentUser = service.GetUserByEmail(UserName);
+            var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
             var TransferRequests = _context.MutualTransferRequests.Include(m => m.City).Include(m => m.City.Province).Include(m => m.Employee).Include(m => m.Employee.Company).Include(m => m.City.Province.Country).Include(m=>m.Responce).Where(x => x.ResponceId == null && x.EmployeeId != LogedInEmployee.ID && x.IsAccepted != true);
             ViewBag.TransferRequests = TransferRequests.ToList();
             return View();
@@ -36,10 +36,10 @@ namespace Mutual_Transfer_Project.Controllers
         {
             try
             {
-                var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
-                UserService user = new UserService(_context);
-                var data = user.GetUserById(currentUser);
-                var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+                var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
+                UserService service = new UserService(_context);
+                var CurrentUser = service.GetUserByEmail(UserName);
+                var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
                 var request = _context.MutualTransferRequests.Where(x => x.ID == id).FirstOrDefault();
                 var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId == id).Select(x => x.ID).FirstOrDefault();
                 
@@ -80,10 +80,10 @@ namespace Mutual_Transfer_Project.Controllers
         {
             try
             {
-                var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
-                UserService user = new UserService(_context);
-                var data = user.GetUserById(currentUser);
-                var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+                var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == System.Security.Claims.ClaimTypes.Name).Value;
+                UserService service = new UserService(_context);
+                var CurrentUser = service.GetUserByEmail(UserName);
+                var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
                 var request = _context.MutualTransferRequests.Where(x => x.ID == id).FirstOrDefault();
                 var checkexistance = _context.MutualTransferRequests.Where(x => x.EmployeeId == LogedInEmployee.ID && x.ResponceId == id).Select(x => x.ID).FirstOrDefault();
                 

@@ -20,10 +20,10 @@ namespace Mutual_Transfer_Project.Controllers
         }
         public IActionResult Index(int reciverid, string name)
         {
-            var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
-            UserService user = new UserService(_context);
-            var data = user.GetUserById(currentUser);
-            var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
+            UserService service = new UserService(_context);
+            var CurrentUser = service.GetUserByEmail(UserName);
+            var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
             ViewBag.reciverid = reciverid;
             ViewBag.name = name;
             ViewBag.EmployeesList = _context.Employees.Where(x => x.ID != LogedInEmployee.ID).ToList();
@@ -33,10 +33,10 @@ namespace Mutual_Transfer_Project.Controllers
 
         public IActionResult Conversations(int employeeId)
         {
-            var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
-            UserService user = new UserService(_context);
-            var data = user.GetUserById(currentUser);
-            var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
+            UserService service = new UserService(_context);
+            var CurrentUser = service.GetUserByEmail(UserName);
+            var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
             ViewBag.LogedInEmployeeId = LogedInEmployee.ID;
             var events = _context.Messages.Include(x => x.Sender).Include(x => x.Reciever).Where(x => (x.SenderId == employeeId || x.SenderId == LogedInEmployee.ID)
                                                                                                     && (x.RecieverId == employeeId || x.RecieverId == LogedInEmployee.ID)).OrderBy(x => x.ID).ToList();
@@ -49,10 +49,10 @@ namespace Mutual_Transfer_Project.Controllers
         [ValidateAntiForgeryToken]
         public IActionResult SendMessage(int recieverId, string text)
         {
-            var currentUser = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
-            UserService user = new UserService(_context);
-            var data = user.GetUserById(currentUser);
-            var LogedInEmployee = user.GetEmployeeIdByUserId(data);
+            var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name).Value;
+            UserService service = new UserService(_context);
+            var CurrentUser = service.GetUserByEmail(UserName);
+            var LogedInEmployee = service.GetEmployeeByUser(CurrentUser);
             var message = new Message()
             {
                 SenderId = LogedInEmployee.ID,

@@ -29,8 +29,8 @@ namespace Mutual_Transfer_Project.Controllers
         {
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
 
 
             var applicationDbContext = _context.MutualTransferRequests
@@ -49,8 +49,8 @@ namespace Mutual_Transfer_Project.Controllers
 
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
 
            var responcess = _context.MutualTransferRequests
                 .Include(m => m.Employee)
@@ -70,8 +70,8 @@ namespace Mutual_Transfer_Project.Controllers
             {
                 var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
                 UserService service = new(_context);
-                User CurrentUser = service.GetUserById(UserName!);
-                Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+                User CurrentUser = service.GetUserByEmail(UserName!);
+                Employee employee = service.GetEmployeeByUser(CurrentUser);
 
                 //Find Employee Who is Sending Transfer Request.
                 var Transfer_Request = _context.MutualTransferRequests.Include(x => x.Responce).Include(x => x.Responce.Employee.Company.City.Province.Country)
@@ -163,8 +163,8 @@ namespace Mutual_Transfer_Project.Controllers
 
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
             if (ModelState.IsValid)
             {
                 mutualTransferRequest.EmployeeId = employee.ID;
@@ -191,8 +191,8 @@ namespace Mutual_Transfer_Project.Controllers
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
 
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
 
 
 
@@ -244,8 +244,8 @@ namespace Mutual_Transfer_Project.Controllers
         {
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
             var stored = await _context.MutualTransferRequests.AsNoTracking().FirstOrDefaultAsync(x => x.ID == id && x.EmployeeId == employee.ID);
             if (id != mutualTransferRequest.ID || stored == null)
             {
@@ -311,8 +311,8 @@ namespace Mutual_Transfer_Project.Controllers
         {
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
             var mutualTransferRequest = await _context.MutualTransferRequests.FirstOrDefaultAsync(x => x.ID == id && x.EmployeeId == employee.ID);
             if (mutualTransferRequest == null)
             {

@@ -21,8 +21,8 @@ namespace Mutual_Transfer_Project.Controllers
         {
             var UserName = HttpContext?.User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Name)!.Value;
             UserService service = new UserService(_context);
-            User CurrentUser = service.GetUserById(UserName!);
-            Employee employee = service.GetEmployeeIdByUserId(CurrentUser);
+            User CurrentUser = service.GetUserByEmail(UserName!);
+            Employee employee = service.GetEmployeeByUser(CurrentUser);
 
             var transfers = _context.Transfers
                 .Where(x => x.InitiatedById == employee.ID || x.TransferWithId == employee.ID)

@@ -13,18 +13,18 @@ namespace Mutual_Transfer_Project.Data
             _context = context;
         }
 
-        public User isUserExists(User user)
+        public User FindUser(User user)
         {
-            return GetUserById(user.Email);
+            return GetUserByEmail(user.Email);
         }
 
         // The name claim holds the user's email.
-        public User GetUserById(string userName)
+        public User GetUserByEmail(string email)
         {
-            return _context.User.FirstOrDefault(x => x.Email == userName);
+            return _context.User.FirstOrDefault(x => x.Email == email);
         }
 
-        public Employee GetEmployeeIdByUserId(User user)
+        public Employee GetEmployeeByUser(User user)
         {
             return _context.Employees.Include(x => x.Company).FirstOrDefault(x => x.UserId == user.ID);
         }
